@@ -1,3 +1,5 @@
+[assembly: System.Reflection.AssemblyFileVersion(SAVersionInfo.SAVersionInfo.fileVesion)]
+
 namespace SAVersionInfo
 {
     /// <summary>

@@ -214,6 +214,7 @@ namespace SqlAssist.SDK
   /// Dual interface of the native editor object. Its member order must match the native vtable, so
   /// new members go only at the end.
   /// </summary>
+  [ComImport]
   [InterfaceType(ComInterfaceType.InterfaceIsDual)]
   [Guid("81E0EB2A-1DC5-4E17-B642-5E1191689719")]
   public interface IsaEditorControl

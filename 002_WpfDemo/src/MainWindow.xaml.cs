@@ -72,7 +72,7 @@ public partial class MainWindow : Window
 	private void Editor_PosChanged(object sender)
 	{
 		int nLine = 0, nChar = 0;
-		editor.StrPosToCaret( editor.CaretPos, ref nLine, ref nChar );
+		editor.StrPosToCaret( editor.CaretPos, ref nChar, ref nLine );
 		slCaretPos.Text = String.Format("{0} : {1}", nLine+1, nChar+1);   
 	}
 
@@ -85,7 +85,7 @@ public partial class MainWindow : Window
 	/// </summary>
 	private void btnDBExplorer_Click(object sender, RoutedEventArgs e)
 	{
-		editor.ExecuteCommand(saCommands.saCmdDBExplorer);
+		editor.ExecuteCommand(saCommands.CMD_DB_EXPLORER);
 	}
 
 	/// <summary>
@@ -93,7 +93,7 @@ public partial class MainWindow : Window
 	/// </summary>
 	private void btnSQLRef_Click(object sender, RoutedEventArgs e)
 	{
-		editor.ExecuteCommand(saCommands.saCmdUsevarF1help);   
+		editor.ExecuteCommand(saCommands.CMD_REFERENCE);   
 	}
 
 	/// <summary>
@@ -101,14 +101,14 @@ public partial class MainWindow : Window
 	/// </summary>
 	private void btnCodeStruct_Click(object sender, RoutedEventArgs e)
 	{
-		editor.ExecuteCommand(saCommands.saCmdCodeStruct);  }
+		editor.ExecuteCommand(saCommands.CMD_STRUCTURE);  }
 
 	/// <summary>
 	/// Check syntax quick reaction
 	/// </summary>
 	private void btnCheckSyntax_Click(object sender, RoutedEventArgs e)
     {
-		editor.ExecuteCommand(saCommands.saCmdCheckSyntax);   
+		editor.ExecuteCommand(saCommands.CMD_SYNCHECK);   
 	}
 
 	/// <summary>
@@ -116,11 +116,11 @@ public partial class MainWindow : Window
 	/// </summary>
 	private void btnFormatCode_Click(object sender, RoutedEventArgs e)
     {
-		editor.ExecuteCommand(saCommands.saCmdFormatCode);   
+		editor.ExecuteCommand(saCommands.CMD_FORMAT_CODE);   
 	}
 
 	//------------------------------------------------------
-    //  TDbType.saDbSqlClient - intercept from C# only
+    //  TDbType.dbSqlServer - intercept from C# only
 	//------------------------------------------------------
 	/// <summary>
 	/// DB connection from C#
@@ -137,7 +137,7 @@ public partial class MainWindow : Window
 			cn.Open();
 			// The editor is handed the connection only after Open succeeds. Any failure from
 			// either call is shown in a message box and leaves the editor as it was.
-			editor.SetConnection( TDbType.saDbSqlClient, cn);
+			editor.SetConnection( TDbType.dbSqlServer, cn);
 		}
 		catch (Exception ex)
 		{

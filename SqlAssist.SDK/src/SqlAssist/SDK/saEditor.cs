@@ -900,7 +900,7 @@ namespace SqlAssist.SDK
     /// </summary>
     public bool ResetInterceptedConnection(TDbType dbType, TDcType dcType)
     {
-      return (pEditor == null ? false : pEditor.InterceptConnection(dbType, dcType, new IntPtr(0)));
+      return (pEditor == null ? false : pEditor.InterceptConnection(dbType, dcType, IntPtr.Zero));
     }
 
     /// <summary>
@@ -913,9 +913,9 @@ namespace SqlAssist.SDK
         SqlAssist.Dbm.DbManager mgr = new SqlAssist.Dbm.DbManager(conn);
         // GetIUnknownForObject adds a reference; the Release after the call balances it, so the
         // editor must take its own reference if it keeps the pointer.
-        var plce = Marshal.GetIUnknownForObject(mgr);
-        var res = pEditor.InterceptConnection(dbType, TDcType.dcNativeADO, plce);
-        Marshal.Release(plce);
+        var pUnk = Marshal.GetIUnknownForObject(mgr);
+        var res = pEditor.InterceptConnection(dbType, TDcType.dcNativeADO, pUnk);
+        Marshal.Release(pUnk);
         return res;
       }
       return false;
